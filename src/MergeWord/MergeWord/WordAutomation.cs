@@ -15,7 +15,9 @@ namespace MergeWord
 
             try
             {
-                Type appType = Type.GetTypeFromProgID("Word.Application");
+                // MERGEWORD_WORD_APPLICATION: an assembly-qualified type to create instead of Word's ProgID
+                string appTypeName = Environment.GetEnvironmentVariable("MERGEWORD_WORD_APPLICATION");
+                Type appType = appTypeName == null ? Type.GetTypeFromProgID("Word.Application") : Type.GetType(appTypeName);
 
                 mWordApplication = Activator.CreateInstance(appType);
 
