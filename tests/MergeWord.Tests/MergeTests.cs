@@ -33,6 +33,28 @@ namespace MergeWord.Tests
         }
 
         [Fact]
+        public void PendingChangesAreAcceptedOrRejectedOnClose()
+        {
+            // Cancel keeps the result open and MergeWord waiting; closing again asks again, Yes accepts them all
+            Thread merge = StartMerge(mDestination);
+            CloseWordWindow();
+            Assert.Equal(new string[] { "one", "[-2-][+two+]", "[-3-][+three+]" }, File.ReadAllLines(mOutput));
+            Assert.StartsWith("The result document has 2 pending changes.", ProgramTests.Answer("Cancel"));
+            Assert.False(merge.Join(TimeSpan.FromSeconds(1)), "MergeWord ended on Cancel");
+            CloseWordWindow();
+            Assert.StartsWith("The result document has 2 pending changes.", ProgramTests.Answer("Yes"));
+            Assert.True(merge.Join(TimeSpan.FromSeconds(10)), "MergeWord did not end");
+            Assert.Equal(File.ReadAllLines(mSource), File.ReadAllLines(mOutput));
+
+            // No rejects them all
+            merge = StartMerge(mDestination);
+            CloseWordWindow();
+            ProgramTests.Answer("No");
+            Assert.True(merge.Join(TimeSpan.FromSeconds(10)), "MergeWord did not end");
+            Assert.Equal(File.ReadAllLines(mDestination), File.ReadAllLines(mOutput));
+        }
+
+        [Fact]
         public void VersionChoosesHowToMerge()
         {
             Environment.SetEnvironmentVariable("MERGEWORD_WORD_APPLICATION", typeof(VersionedWord).AssemblyQualifiedName);

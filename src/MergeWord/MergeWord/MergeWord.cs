@@ -148,7 +148,8 @@ namespace MergeWord
                 if (int.Parse(count.ToString()) == 0)
                     return;
 
-                DialogResult res = MessageBox.Show(mWordHandler,
+                // a zero handle means no owner, as on Windows (Mono looks any other owner up)
+                DialogResult res = MessageBox.Show(mWordHandler.Handle == IntPtr.Zero ? null : mWordHandler,
                         "The result document has " + count.ToString()
                         + " pending changes. You must accept or reject all the changes before saving the document."
                         + Environment.NewLine + Environment.NewLine
