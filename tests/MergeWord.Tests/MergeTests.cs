@@ -11,6 +11,10 @@ namespace MergeWord.Tests
     {
         public MergeTests()
         {
+            mFolder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            mSource = Path.Combine(mFolder, "theirs.txt");
+            mDestination = Path.Combine(mFolder, "mine.txt");
+            mOutput = Path.Combine(mFolder, "result.txt");
             Directory.CreateDirectory(mFolder);
             File.WriteAllLines(mSource, new string[] { "one", "two", "three" });
             File.WriteAllLines(mDestination, new string[] { "one", "2", "3" });
@@ -68,7 +72,8 @@ namespace MergeWord.Tests
             Assert.Equal(new string[] { mSource, mOutput }, ClosedDocuments("12.0"));
         }
 
-        // Merges identical documents in Word of that version; the documents closed, the result last but those left open
+        // Merges identical documents in Word of that version, closes the result as the user does, then what
+        // stays open; returns the names of the documents closed, in their order
         List<string> ClosedDocuments(string version)
         {
             VersionedWord.sVersion = version;
@@ -108,10 +113,10 @@ namespace MergeWord.Tests
             }
         }
 
-        string mFolder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-        string mSource { get { return Path.Combine(mFolder, "theirs.txt"); } }
-        string mDestination { get { return Path.Combine(mFolder, "mine.txt"); } }
-        string mOutput { get { return Path.Combine(mFolder, "result.txt"); } }
+        private string mFolder;
+        private string mSource;
+        private string mDestination;
+        private string mOutput;
     }
 
     // Word of the version a test sets, recording the name of each document it is asked to close

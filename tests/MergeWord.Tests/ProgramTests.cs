@@ -37,6 +37,7 @@ namespace MergeWord.Tests
         {
             int exitCode = 0;
             Thread main = new Thread(() => exitCode = (int)typeof(MergeParameters).Assembly.EntryPoint.Invoke(null, new object[] { args }));
+            main.IsBackground = true;
             main.Start();
             mMessage = Answer(answer);
             Assert.True(main.Join(TimeSpan.FromSeconds(10)), "MergeWord did not end");
@@ -77,6 +78,6 @@ namespace MergeWord.Tests
             throw new TimeoutException("No " + typeName + " shown");
         }
 
-        string mMessage;
+        private string mMessage;
     }
 }
