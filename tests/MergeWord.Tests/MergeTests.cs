@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading;
-using System.Windows.Forms;
 using Xunit;
 
 namespace MergeWord.Tests
@@ -105,12 +104,7 @@ namespace MergeWord.Tests
             for (int i = 0; i < 200 && !(File.Exists(mOutput) && new FileInfo(mOutput).Length > 0); i++)
                 Thread.Sleep(50);
 
-            Form window = ProgramTests.WaitForForm("WordWindow");
-            foreach (Control control in window.Controls)
-            {
-                if (control.Text == "Close")
-                    window.BeginInvoke(new MethodInvoker(((Button)control).PerformClick));
-            }
+            ProgramTests.Click(ProgramTests.WaitForForm("WordWindow"), "Close");
         }
 
         private string mFolder;

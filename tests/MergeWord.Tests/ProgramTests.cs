@@ -49,12 +49,18 @@ namespace MergeWord.Tests
             Form box = WaitForForm("MessageBoxForm");
             Assert.Equal("Docsync Studio", box.Text);
             string message = (string)box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box);
-            foreach (Control control in box.Controls)
+            Click(box, button);
+            return message;
+        }
+
+        // Clicks the form's button of that text on the form's own thread, without waiting for what it does
+        internal static void Click(Form form, string button)
+        {
+            foreach (Control control in form.Controls)
             {
                 if (control.Text == button)
-                    box.BeginInvoke(new MethodInvoker(((Button)control).PerformClick));
+                    form.BeginInvoke(new MethodInvoker(((Button)control).PerformClick));
             }
-            return message;
         }
 
         internal static Form WaitForForm(string typeName)
