@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Threading;
 using Xunit;
@@ -23,6 +24,7 @@ namespace MergeWord.Tests
         public void Dispose()
         {
             Environment.SetEnvironmentVariable("MERGEWORD_WORD_APPLICATION", null);
+            CultureInfo.DefaultThreadCurrentCulture = null;
             Directory.Delete(mFolder, true);
         }
 
@@ -69,6 +71,9 @@ namespace MergeWord.Tests
             // From 2002 on the destination is closed first
             Assert.Equal(new string[] { mSource, mOutput }, ClosedDocuments("10.0"));
             Assert.Equal(new string[] { mSource, mOutput }, ClosedDocuments("12.0"));
+            // Word's version reads the same where the decimal separator is a comma
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+            Assert.Equal(new string[] { mOutput }, ClosedDocuments("8.0"));
         }
 
         // Merges identical documents in Word of that version, closes the result as the user does, then what

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.Reflection;
 using System.Windows.Forms;
 
@@ -49,7 +50,7 @@ namespace MergeWord
                 null, wordObject, new object[] { true });
 
             //Compare the destination documento to source doc 
-            if (decimal.Parse(version.ToString()) < vOffice2000)
+            if (decimal.Parse(version.ToString(), CultureInfo.InvariantCulture) < vOffice2000)
             {
                 dstDoc.GetType().InvokeMember("Compare",
                     BindingFlags.InvokeMethod, null, dstDoc,
@@ -58,7 +59,7 @@ namespace MergeWord
                 Trace.TraceInformation("Source document {0} compared (vOffice2000)",
                     mMergeParameters.SourceDocument);
             }
-            else if (decimal.Parse(version.ToString()) < vOffice2007)
+            else if (decimal.Parse(version.ToString(), CultureInfo.InvariantCulture) < vOffice2007)
             {
                 dstDoc.GetType().InvokeMember("Compare",
                     BindingFlags.InvokeMethod, null, dstDoc,
@@ -77,7 +78,7 @@ namespace MergeWord
                     mMergeParameters.SourceDocument);
             }
 
-            if (decimal.Parse(version.ToString()) >= vOffice2002)
+            if (decimal.Parse(version.ToString(), CultureInfo.InvariantCulture) >= vOffice2002)
             {
                 dstDoc.GetType().InvokeMember("Close",
                     BindingFlags.InvokeMethod, null, dstDoc,
