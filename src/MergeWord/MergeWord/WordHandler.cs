@@ -75,16 +75,14 @@ namespace MergeWord
         {
             List<IntPtr> ret = new List<IntPtr>();
 
-            Process theProcess;
             // get all the running processes
             foreach (Process p in Process.GetProcesses())
             {
-                theProcess = (Process)p;
                 // check the main window belongs to Word
-                if (CheckClassName(theProcess.MainWindowHandle, "OpusApp"))
+                if (CheckClassName(p.MainWindowHandle, "OpusApp"))
                 {
                     // record its handle
-                    ret.Add(theProcess.MainWindowHandle);
+                    ret.Add(p.MainWindowHandle);
                 }
             };
             return ret;
@@ -94,15 +92,13 @@ namespace MergeWord
         {
             List<IntPtr> ret = new List<IntPtr>();
 
-            Process theProcess;
             // get all the running processes
             foreach (Process p in Process.GetProcesses())
             {
-                theProcess = (Process)p;
-                if ((previousOfficeInstances == null || !previousOfficeInstances.Contains(theProcess.MainWindowHandle))
-                    && CheckClassName(theProcess.MainWindowHandle, "OpusApp"))
+                if ((previousOfficeInstances == null || !previousOfficeInstances.Contains(p.MainWindowHandle))
+                    && CheckClassName(p.MainWindowHandle, "OpusApp"))
                 {
-                    ret.Add(theProcess.MainWindowHandle);
+                    ret.Add(p.MainWindowHandle);
                 }
             };
             return ret;
